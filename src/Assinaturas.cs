@@ -119,7 +119,7 @@ namespace Assinaturas
 
                 // The PFX is read from the same Financas folder. Import failures are not
                 // WebExceptions, so they escape this method's catch and reach the COM caller.
-                loCertificado.Import(teCaminho_GestocP + "\\Financas\\TestesWebServices.pfx", "<TEST_CERTIFICATE_PASSWORD>", X509KeyStorageFlags.DefaultKeySet);
+                loCertificado = new X509Certificate2(teCaminho_GestocP + "\\Financas\\TestesWebServices.pfx", "<TEST_CERTIFICATE_PASSWORD>", X509KeyStorageFlags.DefaultKeySet);
 
                 // The endpoint is fixed here, unlike ATCUDRegistar, which takes its URL from the
                 // caller.
@@ -210,7 +210,7 @@ namespace Assinaturas
 
                 loDados = loEncoding.GetBytes(teMensagemP);
 
-                loCertificado.Import(teCaminho_GestocP + "\\Financas\\000000000.pfx", "<CERTIFICATE_PASSWORD>", X509KeyStorageFlags.DefaultKeySet);
+                loCertificado = new X509Certificate2(teCaminho_GestocP + "\\Financas\\000000000.pfx", "<CERTIFICATE_PASSWORD>", X509KeyStorageFlags.DefaultKeySet);
 
                 // The URL comes from the caller, but the SOAPAction header below is the same one
                 // used by Enviar.

@@ -227,7 +227,7 @@ namespace Assinaturas
 
 
                 //Obter a chave publica
-                oCertificado_PublicaM.Import(teCaminho_Chave_Publica);
+                oCertificado_PublicaM = new X509Certificate2(teCaminho_Chave_Publica);
                 string teChave_Publica_XML = oCertificado_PublicaM.PublicKey.Key.ToXmlString(false);
 
 
