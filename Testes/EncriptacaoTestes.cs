@@ -10,7 +10,7 @@ namespace Assinaturas
 {
     public class EncriptacaoTestes
     {
-        private static string Dados(string teFicheiroP)
+        internal static string Dados(string teFicheiroP)
         {
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Dados", teFicheiroP);
         }
