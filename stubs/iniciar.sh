@@ -6,7 +6,6 @@ export SERVIDOR_PORTA="${SERVIDOR_PORTA:-18080}"
 export SERVIDOR_UTILIZADOR="${SERVIDOR_UTILIZADOR:-teste}"
 export SERVIDOR_CHAVE="${SERVIDOR_CHAVE:-chave-de-teste}"
 export XDG_CONFIG_HOME="$teStubs/.estado"
-export http_proxy="http://127.0.0.1:$SERVIDOR_PORTA"
 export MONO_IOMAP=all
 
 if ! (exec 3<>"/dev/tcp/127.0.0.1/$SERVIDOR_PORTA") 2>/dev/null; then
@@ -20,3 +19,5 @@ if ! (exec 3<>"/dev/tcp/127.0.0.1/$SERVIDOR_PORTA") 2>/dev/null; then
         sleep 0.2
     done
 fi
+# Exported after the build, so that NuGet's restore does not go through the stand-in.
+export http_proxy="http://127.0.0.1:$SERVIDOR_PORTA"
