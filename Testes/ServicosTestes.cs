@@ -131,7 +131,7 @@ namespace Assinaturas
             string teResposta = oOperacao.RedeInnov_Resposta();
             Assert.Equal("D", Campos(Artigos(teResposta, "update"), "1")["article_id"]);
 
-            Assert.True(oOperacao.RedeInnov_Enviar(teUtilizadorM, teChaveM + "x", "Completo", teArtigosC, Pasta(false), teApiC));
+            Assert.False(oOperacao.RedeInnov_Enviar(teUtilizadorM, teChaveM + "x", "Completo", teArtigosC, Pasta(false), teApiC));
             Assert.Equal(teResposta, oOperacao.RedeInnov_Resposta());
         }
 
@@ -156,6 +156,8 @@ namespace Assinaturas
             Assert.Equal(new[] { "article_id", "brand_id", "internal_id", "quantity", "prices" }, loArtigo.Keys);
             Assert.Equal(new[] { "1" }, Campos(loArtigo, "prices").Keys);
             Assert.Equal(oOperacao.RedeInnov_Resposta(), oOperacao.Artigos_Pneus_Resposta());
+
+            Assert.False(oOperacao.Artigos_Pneus_Enviar(teUtilizadorM, teChaveM + "x", "completo", tePneu, Pasta(false), teApiC, true));
         }
 
         [Fact]

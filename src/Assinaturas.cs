@@ -404,6 +404,7 @@ namespace Assinaturas
             }
             catch (Exception)
             {
+                return false;
             }
 
             // Fim da Execução
@@ -608,6 +609,7 @@ namespace Assinaturas
             }
             catch (Exception)
             {
+                return false;
             }
 
             // Fim da Execução
