@@ -633,12 +633,12 @@ namespace Assinaturas
             //Specify timeout on the header
             loRequest.Timeout = 3600000;
 
-            // The reader is never disposed, so the file stays open until finalisation. A missing
-            // file throws to the COM caller, as does any network error, since this method has no
-            // try.
+            // A missing file throws to the COM caller, as does any network error, since this
+            // method has no try.
             StreamReader loLeitorFicheiro = new StreamReader(teFicheiro_CaminhoP, Encoding.UTF8);
             
             string teMensagem = loLeitorFicheiro.ReadToEnd();
+            loLeitorFicheiro.Close();
 
             byte[] loData = Encoding.UTF8.GetBytes(teMensagem);
 

@@ -118,7 +118,10 @@ namespace Assinaturas
                     return false;
 
                 if (!Converter_BIO_Chave_RSA(ChaveE.PrivadaE))
+                {
+                    Externas.BIO_free(ptrBIOM);
                     return false;
+                }
 
                 Processar_Digest();
 
@@ -169,7 +172,10 @@ namespace Assinaturas
                     return false;
 
                 if (!Converter_BIO_Chave_RSA(ChaveE.PublicaE))
+                {
+                    Externas.BIO_free(ptrBIOM);
                     return false;
+                }
 
                 bool blResultado = Verificar_Digest();
 
@@ -684,7 +690,7 @@ namespace Assinaturas
             {
                 get
                 {
-                    return System.Text.Encoding.UTF8.GetString(byMensagemM);
+                    return Convert.ToBase64String(byMensagem_HashM);
                 }
             }
 
@@ -692,12 +698,12 @@ namespace Assinaturas
             {
                 get
                 {
-                    return System.Text.Encoding.UTF8.GetString(byAssinaturaM);
+                    return Convert.ToBase64String(byAssinaturaM);
                 }
 
                 set
                 {
-                    byAssinaturaM = System.Text.Encoding.UTF8.GetBytes(value);
+                    byAssinaturaM = Convert.FromBase64String(value);
                 }
             }
 
