@@ -119,7 +119,7 @@ namespace Assinaturas
 
                 if (!Converter_BIO_Chave_RSA(ChaveE.PrivadaE))
                 {
-                    Externas.BIO_free(ptrBIOM);
+                    Libertar();
                     return false;
                 }
 
@@ -173,7 +173,7 @@ namespace Assinaturas
 
                 if (!Converter_BIO_Chave_RSA(ChaveE.PublicaE))
                 {
-                    Externas.BIO_free(ptrBIOM);
+                    Libertar();
                     return false;
                 }
 
