@@ -101,7 +101,7 @@ namespace Assinaturas
             try
             {
                 // Carregar Certificado
-                X509Certificate2 loCertificado = new X509Certificate2();
+                X509Certificate2 loCertificado;
                 
                 HttpWebRequest loRequest;
                 UTF8Encoding loEncoding = new System.Text.UTF8Encoding();
@@ -197,7 +197,7 @@ namespace Assinaturas
         {
             try
             {
-                X509Certificate2 loCertificado = new X509Certificate2();
+                X509Certificate2 loCertificado;
 
                 HttpWebRequest loRequest;
                 UTF8Encoding loEncoding = new System.Text.UTF8Encoding();

@@ -203,7 +203,7 @@ namespace Assinaturas
 
                 string AgoraWS = AgoraWS_dt.ToString("yyyy-MM-ddTHH:mm:ss.ff") + "Z";
 
-                X509Certificate2 oCertificado_PublicaM = new X509Certificate2();
+                X509Certificate2 oCertificado_PublicaM;
 
                 byte[] byChave_Simetrica = new byte[16];
 
