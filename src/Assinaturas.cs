@@ -328,9 +328,9 @@ namespace Assinaturas
             string[] laArtigos = teDadosP.Split('|');
             
             //Process The Data
-            for (int Xa = 0; Xa < laArtigos.Count(); Xa++)
+            for (int inArtigo = 0; inArtigo < laArtigos.Count(); inArtigo++)
             {
-                if (Xa > 0)
+                if (inArtigo > 0)
                 {
                     loStringBuilder.Append("&");
                 }
@@ -338,45 +338,45 @@ namespace Assinaturas
                 // Each record must hold at least 6 fields separated by ';' in the order article,
                 // brand, internal id, quantity, price 1, price 2. Fewer fields throw
                 // IndexOutOfRangeException before anything is sent.
-                string[] laInfo = laArtigos[Xa].Split(';');
-                int Xc = 0;
+                string[] laInfo = laArtigos[inArtigo].Split(';');
+                int inCampo = 0;
                 
                 // The key keeps a space before '=', and only values are URL-encoded. The bracketed
                 // key is sent literally, and every record ends with a trailing '&'.
-                loStringBuilder.Append("articles[" + Xa.ToString() + "][article_id] =");
-                loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[Xc]));
+                loStringBuilder.Append("articles[" + inArtigo.ToString() + "][article_id] =");
+                loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[inCampo]));
                 loStringBuilder.Append("&");
-                Xc++;
+                inCampo++;
 
-                loStringBuilder.Append("articles[" + Xa.ToString() + "][brand_id] =");
-                loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[Xc]));
+                loStringBuilder.Append("articles[" + inArtigo.ToString() + "][brand_id] =");
+                loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[inCampo]));
                 loStringBuilder.Append("&");
-                Xc++;
+                inCampo++;
 
-                loStringBuilder.Append("articles[" + Xa.ToString() + "][internal_id] =");
-                loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[Xc]));
+                loStringBuilder.Append("articles[" + inArtigo.ToString() + "][internal_id] =");
+                loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[inCampo]));
                 loStringBuilder.Append("&");
-                Xc++;
+                inCampo++;
 
-                loStringBuilder.Append("articles[" + Xa.ToString() + "][quantity] =");
-                loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[Xc]));
+                loStringBuilder.Append("articles[" + inArtigo.ToString() + "][quantity] =");
+                loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[inCampo]));
                 loStringBuilder.Append("&");
-                Xc++;
+                inCampo++;
 
-                loStringBuilder.Append("articles[" + Xa.ToString() + "][prices][1] =");
-                loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[Xc]));
+                loStringBuilder.Append("articles[" + inArtigo.ToString() + "][prices][1] =");
+                loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[inCampo]));
                 loStringBuilder.Append("&");
                 // Price 1 is remembered and sent again as price 3, so prices[3] always equals
                 // prices[1]. Example: "A;B;C;5;9.90;8.00" gives prices 9.90, 8.00 and 9.90.
-                tePvp = laInfo[Xc];
-                Xc++;
+                tePvp = laInfo[inCampo];
+                inCampo++;
 
-                loStringBuilder.Append("articles[" + Xa.ToString() + "][prices][2] =");
-                loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[Xc]));
+                loStringBuilder.Append("articles[" + inArtigo.ToString() + "][prices][2] =");
+                loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[inCampo]));
                 loStringBuilder.Append("&");
-                Xc++;
+                inCampo++;
 
-                loStringBuilder.Append("articles[" + Xa.ToString() + "][prices][3] =");
+                loStringBuilder.Append("articles[" + inArtigo.ToString() + "][prices][3] =");
                 loStringBuilder.Append(HttpUtility.UrlEncode(tePvp));
                 loStringBuilder.Append("&");
             }
@@ -446,41 +446,41 @@ namespace Assinaturas
             string[] laArtigos = teDadosP.Split('|');
 
             //Process The Data
-            for (int Xa = 0; Xa < laArtigos.Count(); Xa++)
+            for (int inArtigo = 0; inArtigo < laArtigos.Count(); inArtigo++)
             {
-                if (Xa > 0)
+                if (inArtigo > 0)
                 {
                     loStringBuilder.Append("&");
                 }
 
-                string[] laInfo = laArtigos[Xa].Split(';');
-                int Xc = 0;
+                string[] laInfo = laArtigos[inArtigo].Split(';');
+                int inCampo = 0;
 
-                loStringBuilder.Append("articles[" + Xa.ToString() + "][article_id] =");
-                loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[Xc]));
+                loStringBuilder.Append("articles[" + inArtigo.ToString() + "][article_id] =");
+                loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[inCampo]));
                 loStringBuilder.Append("&");
-                Xc++;
+                inCampo++;
 
-                loStringBuilder.Append("articles[" + Xa.ToString() + "][brand_id] =");
-                loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[Xc]));
+                loStringBuilder.Append("articles[" + inArtigo.ToString() + "][brand_id] =");
+                loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[inCampo]));
                 loStringBuilder.Append("&");
-                Xc++;
+                inCampo++;
 
-                loStringBuilder.Append("articles[" + Xa.ToString() + "][internal_id] =");
-                loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[Xc]));
+                loStringBuilder.Append("articles[" + inArtigo.ToString() + "][internal_id] =");
+                loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[inCampo]));
                 loStringBuilder.Append("&");
-                Xc++;
+                inCampo++;
 
-                loStringBuilder.Append("articles[" + Xa.ToString() + "][quantity] =");
-                loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[Xc]));
+                loStringBuilder.Append("articles[" + inArtigo.ToString() + "][quantity] =");
+                loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[inCampo]));
                 loStringBuilder.Append("&");
-                Xc++;
+                inCampo++;
 
-                loStringBuilder.Append("articles[" + Xa.ToString() + "][prices][1] =");
-                loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[Xc]));
+                loStringBuilder.Append("articles[" + inArtigo.ToString() + "][prices][1] =");
+                loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[inCampo]));
                 loStringBuilder.Append("&");
-                tePvp = laInfo[Xc];
-                Xc++;
+                tePvp = laInfo[inCampo];
+                inCampo++;
 
                 // Without tyres, no prices[2] or prices[3] is sent, unlike RedeInnov_Enviar. Only
                 // the first 5 fields are read.
@@ -488,89 +488,89 @@ namespace Assinaturas
                 {
                     // With tyres on, index 5 (the price 2 slot) is skipped and never sent. Tyre
                     // fields start at index 6, so a tyre record needs 23 fields, from 0 to 22.
-                    Xc++;
-                    loStringBuilder.Append("articles[" + Xa.ToString() + "][tire][brandid] =");
-                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[Xc]));
+                    inCampo++;
+                    loStringBuilder.Append("articles[" + inArtigo.ToString() + "][tire][brandid] =");
+                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[inCampo]));
                     loStringBuilder.Append("&");
-                    Xc++;
+                    inCampo++;
 
-                    loStringBuilder.Append("articles[" + Xa.ToString() + "][tire][articleid] =");
-                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[Xc]));
+                    loStringBuilder.Append("articles[" + inArtigo.ToString() + "][tire][articleid] =");
+                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[inCampo]));
                     loStringBuilder.Append("&");
-                    Xc++;
+                    inCampo++;
 
-                    loStringBuilder.Append("articles[" + Xa.ToString() + "][tire][description] =");
-                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[Xc]));
+                    loStringBuilder.Append("articles[" + inArtigo.ToString() + "][tire][description] =");
+                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[inCampo]));
                     loStringBuilder.Append("&");
-                    Xc++;
+                    inCampo++;
 
-                    loStringBuilder.Append("articles[" + Xa.ToString() + "][tire][measure] =");
-                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[Xc]));
+                    loStringBuilder.Append("articles[" + inArtigo.ToString() + "][tire][measure] =");
+                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[inCampo]));
                     loStringBuilder.Append("&");
-                    Xc++;
+                    inCampo++;
 
-                    loStringBuilder.Append("articles[" + Xa.ToString() + "][tire][ic] =");
-                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[Xc]));
+                    loStringBuilder.Append("articles[" + inArtigo.ToString() + "][tire][ic] =");
+                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[inCampo]));
                     loStringBuilder.Append("&");
-                    Xc++;
+                    inCampo++;
 
-                    loStringBuilder.Append("articles[" + Xa.ToString() + "][tire][iv] =");
-                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[Xc]));
+                    loStringBuilder.Append("articles[" + inArtigo.ToString() + "][tire][iv] =");
+                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[inCampo]));
                     loStringBuilder.Append("&");
-                    Xc++;
+                    inCampo++;
 
-                    loStringBuilder.Append("articles[" + Xa.ToString() + "][tire][segment] =");
-                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[Xc]));
+                    loStringBuilder.Append("articles[" + inArtigo.ToString() + "][tire][segment] =");
+                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[inCampo]));
                     loStringBuilder.Append("&");
-                    Xc++;
+                    inCampo++;
 
-                    loStringBuilder.Append("articles[" + Xa.ToString() + "][tire][c] =");
-                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[Xc]));
+                    loStringBuilder.Append("articles[" + inArtigo.ToString() + "][tire][c] =");
+                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[inCampo]));
                     loStringBuilder.Append("&");
-                    Xc++;
+                    inCampo++;
 
-                    loStringBuilder.Append("articles[" + Xa.ToString() + "][tire][a] =");
-                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[Xc]));
+                    loStringBuilder.Append("articles[" + inArtigo.ToString() + "][tire][a] =");
+                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[inCampo]));
                     loStringBuilder.Append("&");
-                    Xc++;
+                    inCampo++;
 
-                    loStringBuilder.Append("articles[" + Xa.ToString() + "][tire][db] =");
-                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[Xc]));
+                    loStringBuilder.Append("articles[" + inArtigo.ToString() + "][tire][db] =");
+                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[inCampo]));
                     loStringBuilder.Append("&");
-                    Xc++;
+                    inCampo++;
 
-                    loStringBuilder.Append("articles[" + Xa.ToString() + "][tire][season] =");
-                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[Xc]));
+                    loStringBuilder.Append("articles[" + inArtigo.ToString() + "][tire][season] =");
+                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[inCampo]));
                     loStringBuilder.Append("&");
-                    Xc++;
+                    inCampo++;
 
-                    loStringBuilder.Append("articles[" + Xa.ToString() + "][tire][runflat] =");
-                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[Xc]));
+                    loStringBuilder.Append("articles[" + inArtigo.ToString() + "][tire][runflat] =");
+                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[inCampo]));
                     loStringBuilder.Append("&");
-                    Xc++;
+                    inCampo++;
 
-                    loStringBuilder.Append("articles[" + Xa.ToString() + "][tire][tubless] =");
-                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[Xc]));
+                    loStringBuilder.Append("articles[" + inArtigo.ToString() + "][tire][tubless] =");
+                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[inCampo]));
                     loStringBuilder.Append("&");
-                    Xc++;
+                    inCampo++;
 
-                    loStringBuilder.Append("articles[" + Xa.ToString() + "][tire][rimprotection] =");
-                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[Xc]));
+                    loStringBuilder.Append("articles[" + inArtigo.ToString() + "][tire][rimprotection] =");
+                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[inCampo]));
                     loStringBuilder.Append("&");
-                    Xc++;
+                    inCampo++;
 
-                    loStringBuilder.Append("articles[" + Xa.ToString() + "][tire][reforced] =");
-                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[Xc]));
+                    loStringBuilder.Append("articles[" + inArtigo.ToString() + "][tire][reforced] =");
+                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[inCampo]));
                     loStringBuilder.Append("&");
-                    Xc++;
+                    inCampo++;
 
-                    loStringBuilder.Append("articles[" + Xa.ToString() + "][tire][ecovalor] =");
-                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[Xc]));
+                    loStringBuilder.Append("articles[" + inArtigo.ToString() + "][tire][ecovalor] =");
+                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[inCampo]));
                     loStringBuilder.Append("&");
-                    Xc++;
+                    inCampo++;
 
-                    loStringBuilder.Append("articles[" + Xa.ToString() + "][tire][priority] =");
-                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[Xc]));
+                    loStringBuilder.Append("articles[" + inArtigo.ToString() + "][tire][priority] =");
+                    loStringBuilder.Append(HttpUtility.UrlEncode(laInfo[inCampo]));
                     loStringBuilder.Append("&");
                 }
             }
