@@ -219,9 +219,9 @@ namespace Assinaturas
                 //Gerar chave simetrica
 
                 string teCaminho_Chave_Publica = Path.GetFullPath(teCaminho_Chave_PublicaP);
-                string teCaminho_Pasta = Path.GetFileName(teCaminho_Chave_PublicaP);
-                string teCaminho_Debug = teCaminho_Chave_Publica.Replace(teCaminho_Pasta, "Debug.Txt");
-                string teCaminho_Dados = teCaminho_Chave_Publica.Replace(teCaminho_Pasta, "Dados.Txt");
+                string teNome_Ficheiro = Path.GetFileName(teCaminho_Chave_PublicaP);
+                string teCaminho_Debug = teCaminho_Chave_Publica.Replace(teNome_Ficheiro, "Debug.Txt");
+                string teCaminho_Dados = teCaminho_Chave_Publica.Replace(teNome_Ficheiro, "Dados.Txt");
 
 
                 //Se o ficheiro da chave publica não existe...
@@ -399,7 +399,7 @@ namespace Assinaturas
                 byte[] byResultado;
 
                 int inBytes_Tamanho = 0;
-                int inTamanho_Real = 0;
+                int inResultado = 0;
 
                 int[] inTamanho_Real_Array;
 
@@ -412,7 +412,7 @@ namespace Assinaturas
 
                 //Encriptar com a chave privada
 
-                inTamanho_Real = Externas.RSA_sign(inTipo_Hash, byMensagem_HashM, byMensagem_HashM.Length, byResultado, inTamanho_Real_Array, ptrRSAM);
+                inResultado = Externas.RSA_sign(inTipo_Hash, byMensagem_HashM, byMensagem_HashM.Length, byResultado, inTamanho_Real_Array, ptrRSAM);
                 inBytes_Tamanho = inTamanho_Real_Array[0];
                 Definir_Assinatura(inBytes_Tamanho, byResultado);
 
