@@ -398,7 +398,6 @@ namespace Assinaturas
             {
                 byte[] byResultado;
 
-                int inBytes_Tamanho = 0;
                 int inResultado = 0;
 
                 int[] inTamanho_Real_Array;
@@ -413,8 +412,7 @@ namespace Assinaturas
                 //Encriptar com a chave privada
 
                 inResultado = Externas.RSA_sign(inTipo_Hash, byMensagem_HashM, byMensagem_HashM.Length, byResultado, inTamanho_Real_Array, ptrRSAM);
-                inBytes_Tamanho = inTamanho_Real_Array[0];
-                Definir_Assinatura(inBytes_Tamanho, byResultado);
+                Definir_Assinatura(inTamanho_Real_Array[0], byResultado);
 
 
                 Apresentar_Resultado(byAssinaturaM);
@@ -436,7 +434,6 @@ namespace Assinaturas
 
 
                 IntPtr IntPtr_Erro;
-                byte[] byResultadoErro = new byte[4000];
                 IntPtr_Erro = IntPtr.Zero;
 
                 byFicheiro_Erro = System.Text.Encoding.UTF8.GetBytes(Directory.GetCurrentDirectory() + "\\Erros.Txt");
@@ -678,7 +675,7 @@ namespace Assinaturas
             {
                 get
                 {
-                    return System.Text.Encoding.UTF8.GetString(byMensagemM);;
+                    return System.Text.Encoding.UTF8.GetString(byMensagemM);
                 }
                 set
                 {
